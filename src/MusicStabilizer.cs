@@ -18,6 +18,9 @@ namespace SteadyMusic
         // Time when pending transition condition was first met
         private static float s_pendingStartTime = 0f;
 
+        // Theme the last switch left, which plays on until the game starts the new track
+        private static string s_leftMusicName = null;
+
         /// <summary>
         /// Returns the theme that was last settled on until the new target has held for its delay,
         /// the current track has played its minimum time, and, if enabled, the song is near its
@@ -54,10 +57,11 @@ namespace SteadyMusic
                 return FindMusic(musicMan, rawDesiredMusicName);
             }
 
-            // If the game's actual music theme changed to something that is NOT our stable track,
-            // it means an urgent track (combat, boss, night raid) interrupted us and just finished.
-            // Update our stable track to reflect the current game theme and reset timers to prevent stale switches.
-            if (!string.IsNullOrEmpty(currentGameMusicName) && currentGameMusicName != s_currentStableMusicName)
+            // If the game plays another ambient theme of its own (e.g. one started while the mod was off),
+            // update our stable track to reflect it and reset timers to prevent stale switches. An urgent
+            // track (combat, boss, night raid) or the theme the last switch left while it fades out is not taken.
+            if (!string.IsNullOrEmpty(currentGameMusicName) && currentGameMusicName != s_currentStableMusicName
+                && (currentGameMusic.m_ambientMusic || currentGameMusicName == "home") && currentGameMusicName != s_leftMusicName)
             {
                 s_currentStableMusicName = currentGameMusicName;
                 s_pendingMusicName = null;
@@ -116,6 +120,7 @@ namespace SteadyMusic
                 if (PluginConfig.EnableDebugLogging.Value)
                     Plugin.Log.LogInfo($"[SteadyMusic] Switching ambient music: '{s_currentStableMusicName}' -> '{rawDesiredMusicName}' (waited {elapsedPending:F1}s, track played {elapsedTrack:F1}s).");
                     
+                s_leftMusicName = s_currentStableMusicName;
                 s_currentStableMusicName = rawDesiredMusicName;
                 s_pendingMusicName = null;
                 s_trackStartTime = Time.time;
@@ -132,6 +137,7 @@ namespace SteadyMusic
             s_currentStableMusicName = musicName;
             s_trackStartTime = Time.time;
             s_pendingMusicName = null;
+            s_leftMusicName = null;
         }
 
         public static void Reset()
@@ -140,6 +146,7 @@ namespace SteadyMusic
             s_pendingMusicName = null;
             s_trackStartTime = 0f;
             s_pendingStartTime = 0f;
+            s_leftMusicName = null;
         }
 
         /// <summary>

@@ -147,16 +147,17 @@ namespace SteadyMusic.Tests
         }
 
         [Fact]
-        public void TrackTheGameStartsIsTakenAsCurrentAndAmbientStartResetsTrackTime()
+        public void UrgentOrFadingTrackIsNotTakenAndAmbientStartResetsTrackTime()
         {
             Load();
             Run(0, 60);
             Play("combat");
-            Assert.Equal("combat", Run(61, 75));
-            Assert.Equal("forest", Run(76, 100));
+            Assert.Equal("forest", Run(61, 61));
             Play("swamp");
-            Assert.Equal("swamp", Run(101, 144));
-            Assert.Equal("forest", Run(145, 145));
+            Assert.Equal("swamp", Run(62, 105));
+            // The game asks again while it still fades swamp out.
+            for (Time.time = 106f; Time.time <= 107f; Time.time++)
+                Assert.Equal("forest", _musicMan.GetEnvironmentMusic().m_name);
         }
 
         [Fact]
